@@ -8,6 +8,8 @@ namespace ZenraTec
 {
     class Program
     {
+        static readonly string Site = Environment.GetEnvironmentVariable("ROLL20_URL") ?? "https://roll20.net";
+
         static void Main(string[] args)
         {
             string mode = args[0];
@@ -44,7 +46,7 @@ namespace ZenraTec
 
         static IEnumerable<string> SeekByExactName(string name)
         {
-            string url = "https://roll20.net/compendium/dnd5e/Monsters:" + name + "/#h-" + name;
+            string url = Site + "/compendium/dnd5e/Monsters:" + name + "/#h-" + name;
             try
             {
                 List<string> result = new List<string>();
@@ -62,7 +64,7 @@ namespace ZenraTec
 
         static IEnumerable<string> SeekByKeyword(string name)
         {
-            string url = "https://roll20.net/compendium/compendium/whichone/dnd5e/" + name;
+            string url = Site + "/compendium/compendium/whichone/dnd5e/" + name;
             try
             {
                 List<string> result = new List<string>();
@@ -102,7 +104,7 @@ namespace ZenraTec
 
         static IEnumerable<string> SeekMonsterStats(string name)
         {
-            string url = "https://roll20.net/compendium/dnd5e/Monsters:" + name + "/#h-" + name;
+            string url = Site + "/compendium/dnd5e/Monsters:" + name + "/#h-" + name;
             try
             {
                 List<string> result = new List<string>();
