@@ -15,30 +15,30 @@ namespace ZenraTec
             string mode = args[0];
             args = args.Skip(1).ToArray();
             string name = string.Join(" ", args);
-            List<String> seg = new List<string>();
+            List<string> results = new List<string>();
 
             if (mode.ToUpper() == "LIST")
             {
-                seg.AddRange(SeekByExactName(name));
+                results.AddRange(SeekByExactName(name));
                 foreach (string part in args)
                 {
-                    seg.AddRange(SeekByKeyword(part));
+                    results.AddRange(SeekByKeyword(part));
                 }
-                if (seg.Count > 0)
+                if (results.Count > 0)
                 {
-                    if (seg.Count > 1)
+                    if (results.Count > 1)
                     {
-                        if (seg[0] == seg[1]) { seg.RemoveAt(0); }
+                        if (results[0] == results[1]) { results.RemoveAt(0); }
                     }
-                    seg.Sort();
+                    results.Sort();
                 }
             }
             else
             {
-                seg.AddRange(SeekMonsterStats(name));
+                results.AddRange(SeekMonsterStats(name));
             }
 
-            foreach (string part in seg)
+            foreach (string part in results)
             {
                 Console.WriteLine(part);
             }
@@ -62,9 +62,9 @@ namespace ZenraTec
             }
         }
 
-        static IEnumerable<string> SeekByKeyword(string name)
+        static IEnumerable<string> SeekByKeyword(string keyword)
         {
-            string url = Site + "/compendium/compendium/whichone/dnd5e/" + name;
+            string url = Site + "/compendium/compendium/whichone/dnd5e/" + keyword;
             try
             {
                 List<string> result = new List<string>();
@@ -81,12 +81,12 @@ namespace ZenraTec
                         while (true)
                         {
                             htmlDoc = htmlDoc.Substring(htmlDoc.IndexOf("'>") + 2);
-                            string nam = htmlDoc.Substring(0, htmlDoc.IndexOf("</a>"));
+                            string name = htmlDoc.Substring(0, htmlDoc.IndexOf("</a>"));
                             htmlDoc = htmlDoc.Substring(htmlDoc.IndexOf("</strong>\n") + 10);
-                            string class_ = htmlDoc.Substring(0, htmlDoc.IndexOf("\n"));
-                            if (class_ == "(Monsters)")
+                            string category = htmlDoc.Substring(0, htmlDoc.IndexOf("\n"));
+                            if (category == "(Monsters)")
                             {
-                                result.Add(nam);
+                                result.Add(name);
                             }
                         }
                     }
