@@ -49,10 +49,9 @@ namespace ZenraTec
             string url = Site + "/compendium/dnd5e/Monsters:" + name + "/#h-" + name;
             try
             {
-                List<string> result = new List<string>();
                 using (WebClient client = new WebClient())
                 {
-                    string htmlDoc = client.DownloadString(url);
+                    client.DownloadString(url);
                     return new List<string>() { name };
                 }
             }
